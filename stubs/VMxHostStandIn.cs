@@ -139,12 +139,13 @@ namespace VMxHostStandIn
         public IVCResult<uint> GetSymbolID(string symbolName)
         {
             Match match = BitSymbol.Match(symbolName ?? string.Empty);
-            if (!match.Success || uint.Parse(match.Groups[2].Value) >= 32768)
+            uint byteNumber = match.Success ? uint.Parse(match.Groups[2].Value) : 0;
+            if (!match.Success || byteNumber >= 32768)
             {
                 return new VCResult<uint>();
             }
             uint area = (match.Groups[1].Value == "Q" || match.Groups[1].Value == "A") ? BitsPerArea : 0;
-            return new VCResult<uint>(1 + area + uint.Parse(match.Groups[2].Value) * 8 + uint.Parse(match.Groups[3].Value), true);
+            return new VCResult<uint>(1 + area + byteNumber * 8 + uint.Parse(match.Groups[3].Value), true);
         }
 
         public bool WriteValue(uint id, object value)
