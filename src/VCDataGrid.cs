@@ -28,6 +28,9 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            // Size once only: a later load, such as the grid shown again, keeps the width.
+            Loaded -= OnLoaded;
+
             // Check minimum width of grid.
             if (MinWidth > 0)
             {

@@ -205,9 +205,9 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
         {
             OAStation = oaStation ?? throw new ArgumentNullException(nameof(oaStation));
             Comment = comment ?? string.Empty;
-            DisplaySymbol = displaySymbol ?? string.Empty;
-
             UpdateOutputRegistration = updateOutputRegistration ?? throw new ArgumentNullException(nameof(updateOutputRegistration));
+
+            DisplaySymbol = displaySymbol ?? string.Empty;
         }
 
         public override string ToString()
@@ -321,12 +321,13 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
         {
             ICollection<string> validationErrors = null;
             // The pattern match runs off the calling thread; a timeout or bad pattern counts as
-            // invalid without adding an error text.
+            // invalid without adding an error text. The errors are changed back on the calling
+            // context, where the UI reads them.
             if (!await Task.Run(() =>
             {
                 return GetDisplaySymbolError(DisplaySymbol, out validationErrors);
 
-            }).ConfigureAwait(false))
+            }).ConfigureAwait(true))
             {
                 // An invalid result with an empty error list still stores the key, so HasErrors
                 // becomes true.
@@ -406,9 +407,9 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
             {
                 return; // nothing else to do
             }
-            // Registration for output elements runs only when the value read above succeeded; the
-            // result is -1 when no registration function is set.
-            _dictionaryId = UpdateOutputRegistration?.Invoke(_identity?.SymbolName) ?? -1;
+            // Registration for output elements runs only when the identity and the value were read
+            // above; the result is -1 when the identity is unknown or no registration function is set.
+            _dictionaryId = _identity == null ? -1 : UpdateOutputRegistration?.Invoke(_identity.SymbolName) ?? -1;
         }
 
         /// <summary>

@@ -99,9 +99,9 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
                     // set current value
                     if (result.Value.Count() != 0 && !inputs.Last().SetCurrentValueToOA())
                     {
-                        // A failed write is only traced. The id is still cleared, and the method
-                        // still reports success.
+                        // Like the returns above, this keeps every queued id for the next commit.
                         VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't write current value!");
+                        return false;
                     }
                 }
 

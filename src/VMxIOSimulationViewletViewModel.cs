@@ -136,9 +136,12 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
                 return false;
             }
 
-            foreach (var elem in _ioSimulationData.IOSimulation.Elements)
+            lock (_lockElementList)
             {
-                ElementList.Add(new VMxIOSimulationElement(_oaStation, elem.Comment, elem.Adress, UpdateOutputRegistration));
+                foreach (var elem in _ioSimulationData.IOSimulation.Elements)
+                {
+                    ElementList.Add(new VMxIOSimulationElement(_oaStation, elem.Comment, elem.Adress, UpdateOutputRegistration));
+                }
             }
             return true;
         }
@@ -198,10 +201,13 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
                 return;
             }
 
-            foreach (VMxIOSimulationElement element in ElementList)
+            lock (_lockElementList)
             {
-                // A reset cycle clears every row to false.
-                element.CurrentValue = false;
+                foreach (VMxIOSimulationElement element in ElementList)
+                {
+                    // A reset cycle clears every row to false.
+                    element.CurrentValue = false;
+                }
             }
         }
 
@@ -213,37 +219,42 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
                 return false;
             }
 
-            // The order matters. Values of both active and deleted elements are written before
-            // either job list is committed. Deleted inputs were reset to false on removal, so the
-            // controller receives that reset in the same cycle.
-            if (!_activeElementsManager.WriteElementValues())
+            // Removals wait for the whole cycle under the element list's lock, so a row deleted
+            // meanwhile is not cleared from the deleted list before its reset is written.
+            lock (_lockElementList)
             {
-                VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't write active element values!");
-                return false;
-            }
+                // The order matters. Values of both active and deleted elements are written before
+                // either job list is committed. Deleted inputs were reset to false on removal, so the
+                // controller receives that reset in the same cycle.
+                if (!_activeElementsManager.WriteElementValues())
+                {
+                    VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't write active element values!");
+                    return false;
+                }
 
-            if (!_deletedElementsManager.WriteElementValues())
-            {
-                VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't write deleted element values!");
-                return false;
-            }
+                if (!_deletedElementsManager.WriteElementValues())
+                {
+                    VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't write deleted element values!");
+                    return false;
+                }
 
-            if (!_activeElementsManager.WriteJobList())
-            {
-                VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't write active job list!");
-                return false;
-            }
+                if (!_activeElementsManager.WriteJobList())
+                {
+                    VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't write active job list!");
+                    return false;
+                }
 
-            if (!_deletedElementsManager.WriteJobList())
-            {
-                VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't write deleted job list!");
-                return false;
-            }
+                if (!_deletedElementsManager.WriteJobList())
+                {
+                    VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't write deleted job list!");
+                    return false;
+                }
 
-            // Deleted elements are kept only until one full successful write cycle. If any step
-            // above fails, the list is kept and retried on the next scheduling cycle.
-            _deletedElementList.Clear();
-            return true;
+                // Deleted elements are kept only until one full successful write cycle. If any step
+                // above fails, the list is kept and retried on the next scheduling cycle.
+                _deletedElementList.Clear();
+                return true;
+            }
         }
 
         private void OnPreviewProjectClosed()
@@ -252,6 +263,10 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), "Failed to destroy oa station!");
             }
+
+            // The closed project's station is no longer initialized: a signal that no load took,
+            // as for a project without IO data, must not pass the next project's load.
+            _resetEventOAStationInitialized.Reset();
 
             if(ElementList == null)
             {
@@ -397,10 +412,14 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
             // Only initialized outputs with a symbol name can be monitored. The symbol passed in
             // is expected to be among them, since the returned dictionary ID is looked up
             // afterwards.
-            var validList = ElementList.Where(
-                element => element.Direction == VMxIODirection.Output 
-                        && element.IsInitialized 
-                        && !string.IsNullOrEmpty(element.SymbolName)).ToList();
+            List<VMxIOSimulationElement> validList;
+            lock (_lockElementList)
+            {
+                validList = ElementList.Where(
+                    element => element.Direction == VMxIODirection.Output 
+                            && element.IsInitialized 
+                            && !string.IsNullOrEmpty(element.SymbolName)).ToList();
+            }
 
             if (validList.Count == 0)
             {
@@ -484,12 +503,15 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
             // The removed item goes to the deleted list, which is committed by the
             // deleted-elements manager in the next OnSchedulingCycleDone.
-            _deletedElementList.Add(item);
-
-            if (!_deletedElementsManager.InsertValueToCommit(item.ID))
+            lock (_lockElementList)
             {
-                VCTracer.Trace(SLBTraceLevelProvider.Err(), "Failed to insert commit value!");
-                return false;
+                _deletedElementList.Add(item);
+
+                if (!_deletedElementsManager.InsertValueToCommit(item.ID))
+                {
+                    VCTracer.Trace(SLBTraceLevelProvider.Err(), "Failed to insert commit value!");
+                    return false;
+                }
             }
 
             return true;
@@ -594,12 +616,15 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
             // Every row bound to this dictionary ID is refreshed. A failure is logged, but the
             // remaining rows are still updated.
-            foreach (var elem in elements)
+            lock (_lockElementList)
             {
-                if (!elem.UpdateOutputValue())
+                foreach (var elem in elements)
                 {
-                    VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't update current value for {0}!", elem.DisplaySymbol);
-                    returnValue = false;
+                    if (!elem.UpdateOutputValue())
+                    {
+                        VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't update current value for {0}!", elem.DisplaySymbol);
+                        returnValue = false;
+                    }
                 }
             }
             return returnValue;

@@ -39,6 +39,16 @@ namespace VMxIOSimulationViewlet.Tests
             Assert.Equal(VMxIODirection.Unknown, invalid.Direction);
             Assert.Equal(0u, invalid.ID);
 
+            // The errors change on the context the address was typed on, where the UI reads them.
+            var uiContext = new PostingContext();
+            SynchronizationContext errorsContext = null;
+            invalid.ErrorsChanged += (sender, e) => errorsContext = SynchronizationContext.Current;
+            SynchronizationContext testContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(uiContext);
+            invalid.DisplaySymbol = "%Q16.9";
+            SynchronizationContext.SetSynchronizationContext(testContext);
+            Until(() => errorsContext == uiContext);
+
             input.DisplaySymbol = string.Empty;
             Until(() => input.Direction == VMxIODirection.Unknown);
             Assert.False(input.HasErrors);
@@ -59,6 +69,13 @@ namespace VMxIOSimulationViewlet.Tests
             Assert.Equal(VMxIODirection.Input, row.Direction);
             Assert.Equal(0u, row.ID);
             Assert.False(row.SetCurrentValueToOA());
+
+            // An output whose identity can't be read is not registered for monitoring.
+            var withoutHost = new VMxIOOAStation(new StationData(null, VMxIOSimulationDefinition.VMxIOSimulationJobListByteSize));
+            VMxIOSimulationElement output = AddRow(withoutHost, "%Q16.4");
+            Until(() => output.DictionaryID != 0);
+            Assert.Equal(-1, output.DictionaryID);
+            Assert.Empty(_registeredOutputs);
         }
 
         [Fact]
@@ -71,6 +88,10 @@ namespace VMxIOSimulationViewlet.Tests
 
             input.CurrentValue = true;
             Assert.True(manager.InsertValueToCommit(input.ID));
+            // A job the host refuses fails the commit, which keeps the value for the next one.
+            Assert.True(station.Finalize());
+            Assert.False(manager.WriteElementValues());
+            Assert.True(station.Initialize());
             Assert.True(manager.WriteElementValues());
             Assert.True(manager.WriteJobList());
             Assert.False(PlcBit(station, "PLC.%E0.1"));
@@ -166,6 +187,22 @@ namespace VMxIOSimulationViewlet.Tests
         private static void Until(Func<bool> condition)
         {
             Assert.True(SpinWait.SpinUntil(condition, 5000));
+        }
+
+        /// <summary>
+        /// A UI thread's context as far as a row sees it: what is posted to it runs with it current.
+        /// </summary>
+        private sealed class PostingContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    SetSynchronizationContext(this);
+                    callback(state);
+                    SetSynchronizationContext(null);
+                });
+            }
         }
 
         /// <summary>
