@@ -48,13 +48,13 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
         }
         public IVMxOACommandServiceV1 OACommandService => _serviceProvider?.OACommandService;
         public ObservableCollection<VMxIOSimulationElement> ElementList { get; }
-        public string JobListName => "VMxIOSimulationJobList";
+        public string JobListName => VMxIOSimulationDefinition.VMxIOSimulationJobListName;
 
         /// <summary>
         /// The job list buffer size is fixed at 4096 bytes, so the committed IO entries must fit
         /// within it.
         /// </summary>
-        public ulong JobListByteSize => 4096;
+        public ulong JobListByteSize => VMxIOSimulationDefinition.VMxIOSimulationJobListByteSize;
         public IVMxOADataDictionaryAccessServiceV1 DataDictionaryAccessService => _serviceProvider?.DataDictionaryAccessService;
 
         public bool IsEnabledDatagrid
@@ -130,7 +130,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
             // initialized the OA station. Elements built before that would have no usable station.
             // The event is an AutoResetEvent, so one successful Initialize releases only one
             // LoadElements call, and a later load waits again for the next Set.
-            if(_resetEventOAStationInitialized.WaitOne(20000) == false)
+            if(_resetEventOAStationInitialized.WaitOne(VMxIOSimulationDefinition.VMxIOSimulationMSTimeoutForInitializing) == false)
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), "OAStation not initialized! Cant Load IO Elements");
                 return false;
@@ -439,7 +439,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
             // The element list is registered again each time any output asks. So N outputs cost N
             // full registrations.
-            var participantResult = _changeDrivenEventService.RegisterMonitoringElements("PLCSimAdv", elementSymbolNames);
+            var participantResult = _changeDrivenEventService.RegisterMonitoringElements(VMxIOSimulationDefinition.VMxIOSimulationSynPlcModuleName, elementSymbolNames);
             if (participantResult.Succeeded == false)
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), " registering monitoring elements failed");
@@ -448,7 +448,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
             _participantId = participantResult.Value;
 
-            var monitoringIdResult = _changeDrivenEventService.GetMonitoringDictID("PLCSimAdv", symbolName);
+            var monitoringIdResult = _changeDrivenEventService.GetMonitoringDictID(VMxIOSimulationDefinition.VMxIOSimulationSynPlcModuleName, symbolName);
             if (monitoringIdResult.Succeeded == false)
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), "Could not get dictId of element");
@@ -676,7 +676,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
             // Data is kept under the "IOSimulation" entry as iosimulation.xml. ReadDataFromVCP
             // must use the same names.
-            if (!_serviceProvider.ProjectService.WriteIOSimulationData(projectFilePath, "IOSimulation", "iosimulation.xml", serializationString))
+            if (!_serviceProvider.ProjectService.WriteIOSimulationData(projectFilePath, VMxIOSimulationDefinition.STORAGE_IO_SIMULATION, VMxIOSimulationDefinition.IO_SIMULATION_XML, serializationString))
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), "can't write data");
                 return false;
@@ -692,7 +692,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
                 // A default-constructed result is treated by LoadElements as a failed read.
                 return new VCResult<bool>();
             }
-            var dataResult = _serviceProvider.ProjectService.ReadIOSimulationData(projectFilePath, "IOSimulation", "iosimulation.xml");
+            var dataResult = _serviceProvider.ProjectService.ReadIOSimulationData(projectFilePath, VMxIOSimulationDefinition.STORAGE_IO_SIMULATION, VMxIOSimulationDefinition.IO_SIMULATION_XML);
             if(dataResult.Succeeded == false)
             {
                 VCTracer.Text(SLBTraceLevelProvider.T1(), "No IO simulation data in {0}", projectFilePath);
