@@ -21,7 +21,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
         protected override void OnInitialized(EventArgs e)
         {
             // Handle grid loaded event to the grid
-            Loaded += new RoutedEventHandler(OnLoaded);
+            Loaded += OnLoaded;
 
             base.OnInitialized(e);
         }

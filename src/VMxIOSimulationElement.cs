@@ -458,7 +458,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
         /// <returns>True/False</returns>
         private bool GetDisplaySymbolError(string expression, out ICollection<string> validationErrors)
         {
-            validationErrors = (ICollection<string>)new List<string>();
+            validationErrors = new List<string>();
             if (string.IsNullOrEmpty(expression))
             {
                 // An empty address counts as valid so a new row can stay blank without an error
@@ -504,7 +504,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
                 return;
             }
 
-            _validationErrors["DisplaySymbol"] = (ICollection<string>)new List<string>() { Resources.ToolTippInternalError };
+            _validationErrors["DisplaySymbol"] = new List<string>() { Resources.ToolTippInternalError };
             RaiseErrorsChanged("DisplaySymbol");
             // Recomputing the direction with an error present forces it to Unknown.
             UpdateDirection();

@@ -14,7 +14,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
         {
             ResourceDictionary resDict = new ResourceDictionary();
             // The dictionary is loaded again on every conversion.
-            resDict.Source = new Uri("/VMxIOSimulationViewlet;component/Resources/VMxIOSimulationResourceDictionary.xaml", System.UriKind.RelativeOrAbsolute);
+            resDict.Source = new Uri("/VMxIOSimulationViewlet;component/Resources/VMxIOSimulationResourceDictionary.xaml", UriKind.RelativeOrAbsolute);
 
             // Return null if the arguments are not valid.
             if (values == null || values.Length != 2)

@@ -66,7 +66,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
             private set
             {
                 _isEnabledDatagrid = value;
-                base.ChangedProperty(nameof(IsEnabledDatagrid));
+                ChangedProperty(nameof(IsEnabledDatagrid));
             }
         }
 
