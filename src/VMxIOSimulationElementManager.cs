@@ -97,7 +97,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
                     }
 
                     // set current value
-                    if (result.Value.Count() != 0 && !inputs.Last().SetCurrentValueToOA())
+                    if (inputs.Count() != 0 && !inputs.Last().SetCurrentValueToOA())
                     {
                         // Like the returns above, this keeps every queued id for the next commit.
                         VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't write current value!");

@@ -84,7 +84,6 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
                     if(!CheckAndReadChangedElementValues())
                     {
                         VCTracer.Text(SLBTraceLevelProvider.Err(), "Can't check and read changed element values!");
-                        break;
                     }
                     break;
                 case VMxEventTypeEnum.eSchedulingCycleDone:
@@ -259,7 +258,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
         private void OnPreviewProjectClosed()
         {
-            if(_oaStation == null ? true : _oaStation.Finalize() == false)
+            if(_oaStation == null || !_oaStation.Finalize())
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), "Failed to destroy oa station!");
             }
@@ -289,7 +288,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
             // Finalizes the station on error. The reset event is not set again until the next
             // project load.
-            if(_oaStation == null ? true : _oaStation.Finalize() == false)
+            if(_oaStation == null || !_oaStation.Finalize())
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), "Failed to destroy oa station!");
             }
@@ -588,7 +587,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
         private void MarkProjectAsDirty()
         {
-            if(_serviceProvider == null ? true : _serviceProvider.ProjectService == null)
+            if(_serviceProvider?.ProjectService == null)
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), "can't mark project as dirty");
                 return;
@@ -659,7 +658,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
             }
 
             XmlSerializer serializer = new XmlSerializer(typeof(Siemens840evovc));
-            String serializationString = string.Empty;
+            string serializationString;
             using (StringWriter textWriter = new StringWriter())
             {
                 serializer.Serialize(textWriter, _ioSimulationData);
