@@ -13,7 +13,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
     /// </summary>
     public class VMxIOSimulationViewlet : IMWViewlet, IVCEventListener
     {
-        private readonly VMxIOSimulationViewletViewModel _vmxIOsimulationViewModel;
+        private readonly VMxIOSimulationViewletViewModel _vmxIOSimulationViewModel;
         private readonly VMxIOSimulationViewletUI _vmxIOSimulationViewletUI;
 
         private readonly IMWServiceProvider _serviceProvider;
@@ -21,8 +21,8 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
         public VMxIOSimulationViewlet(IMWServiceProvider vcServiceProvider, IVCDispatcher dispatcher)
         {
-            _vmxIOsimulationViewModel = new VMxIOSimulationViewletViewModel(vcServiceProvider);
-            _vmxIOSimulationViewletUI = new VMxIOSimulationViewletUI(_vmxIOsimulationViewModel);
+            _vmxIOSimulationViewModel = new VMxIOSimulationViewletViewModel(vcServiceProvider);
+            _vmxIOSimulationViewletUI = new VMxIOSimulationViewletUI(_vmxIOSimulationViewModel);
 
             _serviceProvider = vcServiceProvider;
             _dispatcher = dispatcher;
@@ -39,7 +39,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
         public void OnVCEvent(object sender, IVMxEventArgsV1 args)
         {
-            if (_vmxIOsimulationViewModel == null)
+            if (_vmxIOSimulationViewModel == null)
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), "Can't access view model!");
                 return;
@@ -59,28 +59,28 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
             // Runs after load or save, so the view model sees the event with the element list
             // already refreshed.
-            _vmxIOsimulationViewModel.OnVCEvent(sender, args);
+            _vmxIOSimulationViewModel.OnVCEvent(sender, args);
         }
 
         public bool Load(string projectFilePath)
         {
-            if (_vmxIOsimulationViewModel == null)
+            if (_vmxIOSimulationViewModel == null)
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), "Can't access view model!");
                 return false;
             }
-            _vmxIOsimulationViewModel.LoadElements(projectFilePath);
+            _vmxIOSimulationViewModel.LoadElements(projectFilePath);
             return true;
         }
 
         public bool Save(string projectFilePath)
         {
-            if (_vmxIOsimulationViewModel == null)
+            if (_vmxIOSimulationViewModel == null)
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), "Can't access view model!");
                 return false;
             }
-            _vmxIOsimulationViewModel.SaveElements(projectFilePath);
+            _vmxIOSimulationViewModel.SaveElements(projectFilePath);
             return true;
         }
 

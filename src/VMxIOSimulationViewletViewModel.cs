@@ -27,7 +27,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
         private int _participantId = -1;
         private Siemens840evovc _ioSimulationData = null;
         
-        private readonly IMWChangedDrivenReadService _changeDrivenEventService = null;
+        private readonly IMWChangedDrivenReadService _changeDrivenReadService = null;
 
         public VMxIOSimulationViewletViewModel(IMWServiceProvider serviceProvider)
         {
@@ -43,7 +43,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
             _activeElementsManager = new VMxIOSimulationElementManager(_oaStation, ElementList);
             _deletedElementList = new List<IVMxIOSimulationElement>();
             _deletedElementsManager = new VMxIOSimulationElementManager(_oaStation, _deletedElementList);
-            _changeDrivenEventService = serviceProvider?.ChangedDrivenReadService;
+            _changeDrivenReadService = serviceProvider?.ChangedDrivenReadService;
 
         }
         public IVMxOACommandServiceV1 OACommandService => _serviceProvider?.OACommandService;
@@ -402,7 +402,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), " no ElementList");
                 return -1;
             }
-            if (_changeDrivenEventService == null)
+            if (_changeDrivenReadService == null)
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), " no change driven event service");
                 return -1;
@@ -430,7 +430,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
             // dropped first, and the whole set of initialized outputs is registered again.
             if(_participantId != -1)
             {
-                _changeDrivenEventService.UnregisterMonitoringDictIDs(_participantId);
+                _changeDrivenReadService.UnregisterMonitoringDictIDs(_participantId);
                 _participantId = -1;
             }
 
@@ -438,7 +438,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
             // The element list is registered again each time any output asks. So N outputs cost N
             // full registrations.
-            var participantResult = _changeDrivenEventService.RegisterMonitoringElements(VMxIOSimulationDefinition.VMxIOSimulationSynPlcModuleName, elementSymbolNames);
+            var participantResult = _changeDrivenReadService.RegisterMonitoringElements(VMxIOSimulationDefinition.VMxIOSimulationSynPlcModuleName, elementSymbolNames);
             if (participantResult.Succeeded == false)
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), " registering monitoring elements failed");
@@ -447,7 +447,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
             _participantId = participantResult.Value;
 
-            var monitoringIdResult = _changeDrivenEventService.GetMonitoringDictID(VMxIOSimulationDefinition.VMxIOSimulationSynPlcModuleName, symbolName);
+            var monitoringIdResult = _changeDrivenReadService.GetMonitoringDictID(VMxIOSimulationDefinition.VMxIOSimulationSynPlcModuleName, symbolName);
             if (monitoringIdResult.Succeeded == false)
             {
                 VCTracer.Trace(SLBTraceLevelProvider.Err(), "Could not get dictId of element");
@@ -563,7 +563,7 @@ namespace Siemens.VirtualPlatform.Middleware.VMxIOSimulationViewlet
 
             // _participantId stays -1 until at least one output has been registered through
             // UpdateOutputRegistration.
-            var dictIDsResult = _changeDrivenEventService.GetChangedDictIDs(_participantId);
+            var dictIDsResult = _changeDrivenReadService.GetChangedDictIDs(_participantId);
             if (dictIDsResult == null || dictIDsResult.Count == 0)
             {
                 VCTracer.Trace(SLBTraceLevelProvider.T1(), "no changed dictIds!");
